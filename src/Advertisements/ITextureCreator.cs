@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngineInternal;
+
+namespace UnityEngine.Advertisements
+{
+    internal interface ITextureCreator
+    {
+        /// <summary>
+        /// This turns raw image bytes into a wrapped texture.
+        /// </summary>
+        TextureWrapper Create(byte[] bytes);
+    }
+}

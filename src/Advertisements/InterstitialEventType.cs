@@ -1,0 +1,16 @@
+using UnityEngine;
+using UnityEngine.Cloud;
+using UnityEngineInternal;
+
+namespace UnityEngine.Advertisements
+{
+    /// <summary>
+    /// These are the event kinds that can be reported as impressions.
+    /// </summary>
+    internal enum InterstitialEventType
+	{
+		Displayed,
+		Closed,
+		Clicked
+	}
+}
