@@ -4,12 +4,6 @@ namespace UnityEngine.Advertisements
     using System.Collections.Generic;
     using UnityEngine.Cloud;
 
-    internal interface IApiClient
-    {
-        void DownloadInterstitialDescription(int attemptCount, Action<InterstitialDescriptionDownloadResult> resultCallback);
-        void SendImpression(InterstitialEventType interstitialEvent, string myInterstitialId);
-    }
-
     /// <summary>
     /// Talks to the ad service over REST. Every request first waits for the registration's source
     /// id and sends the app id and signature as credentials.

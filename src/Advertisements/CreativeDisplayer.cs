@@ -57,7 +57,7 @@ namespace UnityEngine.Advertisements
                     // decode does not count as valid.
                     if (tmpTexture2D.width > 8 && tmpTexture2D.height > 8)
                     {
-                        m_Log.LogDebug(String.Format("Created texture with height {0} and width {1}", tmpTexture2D.width, tmpTexture2D.height));
+                        m_Log.LogDebug(String.Format("Created texture with height {0} and width {1}", tmpTexture2D.height, tmpTexture2D.width));
                         wrapper.texture = tmpTexture2D;
                         wrapper.valid = true;
                     }
@@ -182,9 +182,8 @@ namespace UnityEngine.Advertisements
 
                 Vector2 clickPos = new Vector2();
 
-                // Clicks are still handled during the fade-out, so a second click can run Finish
-                // and the callback again.
-                if (GetClickEvent(ref clickPos))
+                // Clicks are ignored during the fade-out, so the result is reported only once.
+                if (!m_Finished && GetClickEvent(ref clickPos))
                 {
                     var newWidgets = new List<Widget>(m_Widgets);
                     newWidgets.Reverse();

@@ -6,6 +6,9 @@ namespace UnityEngine.Advertisements
 
     internal interface IFileDownloader
     {
+        /// <summary>
+        /// The downloaded bytes are passed to the callback when the download finishes.
+        /// </summary>
         void Start(string url, Action<byte[]> resultCallback);
     }
 

@@ -4,6 +4,9 @@ namespace UnityEngine.Advertisements
 
     internal interface IInterstitialDownloaderProvider
     {
+        /// <summary>
+        /// A new downloader is provided for each attempt, and the attempt count is passed to it.
+        /// </summary>
         IInterstitialDownloader Provide(int attemptCount);
     }
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Cloud;
-using UnityEngineInternal;
 
 namespace UnityEngine.Advertisements
 {

@@ -3,17 +3,6 @@ namespace UnityEngine.Advertisements
     using System;
     using System.Collections.Generic;
 
-    internal interface IInterstitialProvider
-    {
-        int retryLimit { get; set; }
-
-        int prefetchCount { get; set; }
-
-        int availableCount { get; }
-
-        InterstitialDescription Provide();
-    }
-
     internal class InterstitialProvider : IInterstitialProvider
     {
         /// <summary>

@@ -9,4 +9,23 @@ namespace UnityEngine.Cloud
         /// </summary>
         IWWW Create(string url, byte[] body, Dictionary<string, string> headers, System.Action<WWWResponse> resultCalback);
     }
+
+    /// <summary>
+    /// A request in flight; the answer comes through the creator's callback.
+    /// </summary>
+    internal interface IWWW
+    {
+    }
+
+    /// <summary>
+    /// Either the body and headers, or an error.
+    /// </summary>
+    internal class WWWResponse
+    {
+        public byte[] body { get; set; }
+
+        public Dictionary<string, string> headers { get; set; }
+
+        public string error { get; set; }
+    }
 }
