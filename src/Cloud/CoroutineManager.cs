@@ -3,7 +3,7 @@ using System.Collections;
 namespace UnityEngine.Cloud
 {
     /// <summary>
-    /// Runs coroutines for classes that are not engine objects, on one hidden object that is made
+    /// Runs coroutines for classes that are not engine objects, on one engine object that is made
     /// once and kept across scenes.
     /// </summary>
     internal static class CoroutineManager
