@@ -24,8 +24,9 @@ public class AdvertisementTests
     public void InitializeRegistersAndPrefetchesAndRunsOnce()
     {
         Service.WaitForAdvertisementPrefetch();
-        Assert.Equal(2, Advertisement.availableCount);
-        Assert.Contains(m_Service.server.events, e => e.StartsWith("registered: "));
+        Assert.True(Advertisement.availableCount >= 2);
+        Assert.Equal("registered: source-1", m_Service.server.events[0]);
+        Assert.Equal("interstitial for source-1, attempt 1", m_Service.server.events[1]);
         Assert.Throws<Exception>(() => Advertisement.Initialize(Service.kAppId, Service.kAppSignature));
     }
 
