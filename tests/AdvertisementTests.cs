@@ -51,7 +51,8 @@ public class AdvertisementTests
     public void ShowDrawsTheAdPausedAndCloseEndsItOnce()
     {
         Service.WaitForAdvertisementPrefetch();
-        int impressions = m_Service.server.events.Count(e => e.StartsWith("impression of "));
+        Func<int> impressions = () => m_Service.server.events.Count(e => e.StartsWith("impression of "));
+        int before = impressions();
         var results = new List<ShowResult>();
         Time.timeScale = 0.5f;
         Advertisement.Show(new ShowOptions { resultCallback = results.Add });
@@ -71,26 +72,27 @@ public class AdvertisementTests
         Assert.False(Advertisement.showing);
         Assert.Equal(0.5f, Time.timeScale);
         Time.timeScale = 1;
-        Service.RunFramesUntil(() => m_Service.server.events.Count(e => e.StartsWith("impression of ")) > impressions);
-        Assert.Equal(impressions + 1, m_Service.server.events.Count(e => e.StartsWith("impression of ")));
+        Service.RunFramesUntil(() => impressions() > before);
+        Assert.Equal(before + 1, impressions());
     }
 
     [Fact]
     public void ClickOnTheAdSendsAClickOpensTheTargetAndEndsOnce()
     {
         Service.WaitForAdvertisementPrefetch();
-        int clicks = m_Service.server.events.Count(e => e.StartsWith("click of "));
+        Func<int> clicks = () => m_Service.server.events.Count(e => e.StartsWith("click of "));
+        int before = clicks();
         var results = new List<ShowResult>();
         var output = new StringWriter();
         TextWriter console = Console.Out;
         Console.SetOut(output);
         Advertisement.Show(new ShowOptions { resultCallback = results.Add });
         Service.ClickTwice(2);
-        Service.RunFramesUntil(() => m_Service.server.events.Count(e => e.StartsWith("click of ")) > clicks);
+        Service.RunFramesUntil(() => clicks() > before);
         Console.SetOut(console);
 
         Assert.Equal(new[] { ShowResult.Clicked }, results);
-        Assert.Equal(clicks + 1, m_Service.server.events.Count(e => e.StartsWith("click of ")));
+        Assert.Equal(before + 1, clicks());
         string opened = "OpenURL: https://play.google.com/store/apps/details?id=com.example.game";
         Assert.Single(output.ToString().Split('\n'), line => line.Trim() == opened);
         Assert.Equal(1, Time.timeScale);

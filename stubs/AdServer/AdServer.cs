@@ -103,7 +103,8 @@ public class AdServer
             response.StatusCode = 401;
             return;
         }
-        string id = path.Split('/').Length == 5 ? path.Split('/')[3] : null;
+        string[] parts = path.Split('/');
+        string id = parts.Length == 5 ? parts[3] : null;
         object answer;
         switch (request.HttpMethod + " " + Regex.Replace(path, "^(/service/[a-z]+/)[^/]+/", "$1{id}/"))
         {
