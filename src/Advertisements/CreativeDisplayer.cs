@@ -173,9 +173,14 @@ namespace UnityEngine.Advertisements
                 if (m_Finished)
                 {
                     progress = (1.0f - progress);
-                    // Once the fade-out ends, the coroutine stops drawing.
+                    // Once the fade-out ends, the coroutine releases its textures and stops drawing.
                     if (Math.Abs(progress) < 0.001f)
                     {
+                        UnityEngine.Object.Destroy(blacktexture);
+                        foreach (TextureWrapper wrapper in m_Textures.Values)
+                        {
+                            UnityEngine.Object.Destroy(wrapper.texture);
+                        }
                         yield break;
                     }
                 }
@@ -320,7 +325,7 @@ namespace UnityEngine.Advertisements
                 while (IsRectTooSmallForScreen(m_Rect))
                 {
                     scale *= 2;
-                    m_Rect = DoubleSize(m_Rect);
+                    m_Rect = CalculateRect();
                 }
             }
 

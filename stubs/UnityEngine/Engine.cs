@@ -95,7 +95,7 @@ namespace UnityEngine
         }
     }
 
-    public class Texture2D
+    public class Texture2D : Object
     {
         private static readonly byte[] s_PngSignature = { 137, 80, 78, 71, 13, 10, 26, 10 };
 

@@ -13,6 +13,13 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target)
         {
         }
+
+        /// <summary>
+        /// Nothing here holds engine memory, so nothing is released.
+        /// </summary>
+        public static void Destroy(Object obj)
+        {
+        }
     }
 
     public class GameObject : Object
