@@ -7,7 +7,7 @@ namespace UnityEngine.Cloud
         /// <summary>
         /// The callback receives either the body and headers or an error.
         /// </summary>
-        IWWW Create(string url, byte[] body, Dictionary<string, string> headers, System.Action<WWWResponse> resultCalback);
+        IWWW Create(string url, byte[] body, Dictionary<string, string> headers, System.Action<WWWResponse> resultCallback);
     }
 
     /// <summary>

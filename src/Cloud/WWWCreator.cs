@@ -7,19 +7,19 @@ namespace UnityEngine.Cloud
 {
     internal class WWWCreator : IWWWCreator
     {
-        public IWWW Create(string url, byte[] body, Dictionary<string, string> headers, Action<WWWResponse> resultCalback)
+        public IWWW Create(string url, byte[] body, Dictionary<string, string> headers, Action<WWWResponse> resultCallback)
         {
-            return new WWWWrapper(url, body, headers, resultCalback);
+            return new WWWWrapper(url, body, headers, resultCallback);
         }
     }
 
 	internal class WWWWrapper : IWWW
     {
-        public WWWWrapper(string url, byte[] body, Dictionary<string, string> headers, Action<WWWResponse> resultCalback)
+        public WWWWrapper(string url, byte[] body, Dictionary<string, string> headers, Action<WWWResponse> resultCallback)
         {
             // The request starts here in the constructor, and the wrapper never exposes a way to
             // cancel it or read its result later.
-            CoroutineManager.StartCoroutine (Do (url, body, headers, resultCallback: resultCalback));
+            CoroutineManager.StartCoroutine (Do (url, body, headers, resultCallback));
         }
 
         IEnumerator Do(string url, byte[] body, Dictionary<string, string> headers, Action<WWWResponse> resultCallback)
