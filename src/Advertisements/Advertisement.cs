@@ -13,7 +13,7 @@ namespace UnityEngine.Advertisements
         /// Holds the prefetch count set before Initialize. Initialize copies it into the provider,
         /// which starts the first download.
         /// </summary>
-        private static int m_preInitializePrefetchCount = 1;
+        private static int s_PreInitializePrefetchCount = 1;
 
         private static PlaybackEnvironment s_PlaybackEnvironment;
 
@@ -28,7 +28,7 @@ namespace UnityEngine.Advertisements
                 // Before Initialize this reports the stored value, so a value set early reads back
                 // unchanged.
                 return s_InterstitialProvider == null
-                    ? m_preInitializePrefetchCount
+                    ? s_PreInitializePrefetchCount
                     : s_InterstitialProvider.prefetchCount;
             }
             set
@@ -39,7 +39,7 @@ namespace UnityEngine.Advertisements
                 }
                 else
                 {
-                    m_preInitializePrefetchCount = value;
+                    s_PreInitializePrefetchCount = value;
                 }
             }
         }
@@ -170,10 +170,10 @@ namespace UnityEngine.Advertisements
             s_InterstitialProvider = new InterstitialProvider(downloaderProvider);
             // Set last, because the setter may start a download at once and needs every dependency
             // above to be in place.
-            s_InterstitialProvider.prefetchCount = m_preInitializePrefetchCount;
+            s_InterstitialProvider.prefetchCount = s_PreInitializePrefetchCount;
         }
         
-        private static float m_SavedTimeScale;
+        private static float s_SavedTimeScale;
 
         /// <summary>
         /// Saves the current time scale so ResumeGame restores that value rather than 1. Two
@@ -181,13 +181,13 @@ namespace UnityEngine.Advertisements
         /// </summary>
         private static void PauseGame()
         {
-            m_SavedTimeScale = Time.timeScale;
+            s_SavedTimeScale = Time.timeScale;
             Time.timeScale = 0;
         }
 
         private static void ResumeGame()
         {
-            Time.timeScale = m_SavedTimeScale;
+            Time.timeScale = s_SavedTimeScale;
         }
 
     }
