@@ -39,7 +39,7 @@ namespace UnityEngine.Advertisements
 
                 // Runs for every response, not only successful ones. It always calls back once
                 // with a result, and a description is set only when parsing succeeded.
-                Action<RestResponse> fetchSucceeded = restResponse =>
+                Action<RestResponse> fetchFinished = restResponse =>
                 {
                     var result = new InterstitialDescriptionDownloadResult()
                     {
@@ -87,7 +87,7 @@ namespace UnityEngine.Advertisements
                 };
                 var p = TemplateRestParams();
                 p.url = url;
-                p.resultCallback = fetchSucceeded;
+                p.resultCallback = fetchFinished;
                 p.verb = RestVerb.Get;
                 p.customHeaders = headers;
                 m_RestProvider.Provide().Execute(p);
