@@ -158,7 +158,7 @@ public class RulesTests
             resultCallback(new InterstitialDescriptionDownloadResult { interstitialDescription = description, canRetry = true });
         }
 
-        public void SendImpression(InterstitialEventType interstitialEvent, string myInterstitialId)
+        public void SendImpression(InterstitialEventType interstitialEvent, string interstitialId)
         {
         }
     }

@@ -110,7 +110,7 @@ namespace UnityEngine.Advertisements
          * Posts a "click" or "impression" event for the interstitial. The response is not used --
          * we fire-and-forget the impression.
          */
-        public void SendImpression(InterstitialEventType interstitialEvent, string myInterstitialId)
+        public void SendImpression(InterstitialEventType interstitialEvent, string interstitialId)
         {
             m_CloudRegistration.GetSourceId(sourceId =>
             {
@@ -121,7 +121,7 @@ namespace UnityEngine.Advertisements
                 }
                 string eventName = interstitialEvent == InterstitialEventType.Clicked ? "click" : "impression";
 
-                var url = Cloud.CloudRegistration.s_AppUrl + "/service/interstitials/" + myInterstitialId + "/" + eventName;
+                var url = Cloud.CloudRegistration.s_AppUrl + "/service/interstitials/" + interstitialId + "/" + eventName;
                 var body = new JSON();
                 body["source_id"] = sourceId;
                 var p = TemplateRestParams();

@@ -8,6 +8,6 @@ namespace UnityEngine.Advertisements
         /// The result is delivered through the callback, not returned.
         /// </summary>
         void DownloadInterstitialDescription (int attemptCount, Action<InterstitialDescriptionDownloadResult> resultCallback);
-        void SendImpression(InterstitialEventType interstitialEvent, string myInterstitialId);
+        void SendImpression(InterstitialEventType interstitialEvent, string interstitialId);
     }
 }
