@@ -158,10 +158,9 @@ namespace UnityEngine.Advertisements
             Texture2D blacktexture = new Texture2D(1, 1);
             blacktexture.SetPixel(0, 0, new Color(0, 0, 0, 1.0f));
             var wait = new WaitForEndOfFrame();
-            object normalwait = null;
             while (true)
             {
-                yield return normalwait;
+                yield return null;
                 // Time.realtimeSinceStartup keeps running while timeScale is 0, so the fade still
                 // moves while the game is paused. Example: 0.2 seconds gives 0.6.
                 float progress = (Time.realtimeSinceStartup - m_StartTime) * 3;
@@ -272,8 +271,7 @@ namespace UnityEngine.Advertisements
                 var height = m_Texture.height * scale;
                 Vector2 offsetVector = new Vector2(m_ImageDescription.offsetX, -m_ImageDescription.offsetY) * scale;
                 Vector2 topLeftCorner = center - new Vector2(width / 2.0f, -height / 2.0f) + offsetVector;
-                Rect rect = new Rect(topLeftCorner.x, Screen.height - topLeftCorner.y, width, height);
-                return rect;
+                return new Rect(topLeftCorner.x, Screen.height - topLeftCorner.y, width, height);
             }
 
             /// <summary>
